@@ -85,6 +85,7 @@ public class SpotlightTests
         Raise(form.Controls.OfType<LinkLabel>().Single(), "OnClick", EventArgs.Empty);
 
         SetSpotlight(0, Harbour);
+        // Blocking on purpose: an await would wait for the widget's UI thread, which is this one.
         Assert.Equal("https://www.bing.com/search?q=harbour", SpotlightService.GetCurrentAsync().Result.Url);
     }
 
