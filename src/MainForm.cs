@@ -202,7 +202,7 @@ namespace SpotlightDesktopWidget
                 CreateParams cp = base.CreateParams;
                 // 0x80 is WS_EX_TOOLWINDOW (kept out of Alt+Tab) and 0x08000000 is
                 // WS_EX_NOACTIVATE (clicks do not take focus).
-                cp.ExStyle |= (int)(0x00000080 | 0x08000000);
+                cp.ExStyle |= 0x00000080 | 0x08000000;
                 return cp;
             }
         }
